@@ -64,7 +64,7 @@ namespace MassFileRenamer
                     if (File.Exists(result.NewPath))
                     {
                         // Check if the original name is now occupied by another file
-                        if (File.Exists(result.OldPath))
+                        if (File.Exists(result.OldPath) && !result.OldPath.Equals(result.NewPath, StringComparison.OrdinalIgnoreCase))
                         {
                             throw new InvalidOperationException($"Не удалось отменить переименование {result.NewName}: файл {result.OldName} уже существует.");
                         }
