@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -67,6 +68,11 @@ namespace MassFileRenamer
                 catch (InvalidOperationException ex)
                 {
                     Console.WriteLine(ex.Message);
+                    // A rename that failed partway keeps the files renamed so far for undo
+                    if (ex.Data[RenamingService.RenamedResultsKey] is List<RenameResult> renamed)
+                    {
+                        undoManager.SaveOperation(renamed);
+                    }
                 }
             }
 

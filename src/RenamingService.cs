@@ -22,6 +22,11 @@ namespace MassFileRenamer
     public class RenamingService
     {
         /// <summary>
+        /// Key of the exception data that holds the files renamed before a rename failed, so they can be undone.
+        /// </summary>
+        public const string RenamedResultsKey = "RenamedResults";
+
+        /// <summary>
         /// Generates a preview of new file names using the specified template.
         /// </summary>
         public List<string> GeneratePreview(List<FileInfo> files, string template)
@@ -123,15 +128,15 @@ namespace MassFileRenamer
                 }
                 catch (IOException ex) when (ex.Message.Contains("используется") || ex.Message.Contains("used by") || ex.Message.Contains("being used") || ex.HResult == -2147024864)
                 {
-                    throw new InvalidOperationException($"Файл {oldName} занят другим процессом и не может быть переименован.");
+                    throw new InvalidOperationException($"Файл {oldName} занят другим процессом и не может быть переименован.") { Data = { [RenamedResultsKey] = results } };
                 }
                 catch (UnauthorizedAccessException)
                 {
-                    throw new InvalidOperationException($"Нет доступа к файлу {oldName}. Возможно, файл занят другим процессом.");
+                    throw new InvalidOperationException($"Нет доступа к файлу {oldName}. Возможно, файл занят другим процессом.") { Data = { [RenamedResultsKey] = results } };
                 }
                 catch (Exception ex)
                 {
-                    throw new InvalidOperationException($"Ошибка при переименовании {oldName}: {ex.Message}");
+                    throw new InvalidOperationException($"Ошибка при переименовании {oldName}: {ex.Message}") { Data = { [RenamedResultsKey] = results } };
                 }
             }
 

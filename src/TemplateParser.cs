@@ -55,7 +55,7 @@ namespace MassFileRenamer
 
             // Add extension if not already added by template
             var resultStr = result.ToString();
-            if (!resultStr.Contains(".") && !string.IsNullOrEmpty(extension))
+            if (!template.Contains(".") && !string.IsNullOrEmpty(extension))
             {
                 resultStr += extension;
             }

@@ -54,7 +54,7 @@ namespace MassFileRenamer
                 throw new InvalidOperationException("Нет операций для отмены");
             }
 
-            var lastOperation = _undoStack.Pop();
+            var lastOperation = _undoStack.Peek();
 
             // Reverse the operations
             foreach (var result in lastOperation.AsEnumerable().Reverse())
@@ -71,6 +71,9 @@ namespace MassFileRenamer
                         
                         File.Move(result.NewPath, result.OldPath);
                     }
+
+                    // An undone record leaves the operation, so a failed undo can be retried for the rest
+                    lastOperation.Remove(result);
                 }
                 catch (IOException ex) when (ex.Message.Contains("используется") || ex.Message.Contains("used by") || ex.Message.Contains("being used") || ex.HResult == -2147024864)
                 {
@@ -85,6 +88,8 @@ namespace MassFileRenamer
                     throw new InvalidOperationException($"Ошибка при отмене переименования {result.NewName}: {ex.Message}");
                 }
             }
+
+            _undoStack.Pop();
         }
     }
 }

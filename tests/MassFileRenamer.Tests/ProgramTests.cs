@@ -23,6 +23,20 @@ namespace MassFileRenamer.Tests
         }
 
         [Fact]
+        public void Main_UndoesFilesRenamedBeforeARenameFailed()
+        {
+            // A folder named like the second new name stops the batch after the first file
+            var folder = MakeFolder("a", "a.txt", "b.txt");
+            Directory.CreateDirectory(Path.Combine(folder, "2.txt"));
+            Console.SetOut(new StringWriter());
+            Console.SetIn(new StringReader("переименовать {номер}\nотменить\n"));
+
+            Program.Main(new[] { folder });
+
+            Assert.Equal(new[] { "a.txt", "b.txt" }, NamesIn(folder));
+        }
+
+        [Fact]
         public void Main_ExitsWithUsage_WithoutAnExistingFolder()
         {
             Console.SetOut(new StringWriter());

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace MassFileRenamer.Tests
@@ -21,7 +22,7 @@ namespace MassFileRenamer.Tests
         }
 
         [Fact]
-        public void Undo_Throws_WhenOldNameIsTakenAgain()
+        public void Undo_Throws_WhenOldNameIsTakenAgain_AndCanBeRetried()
         {
             var folder = MakeFolder("a", "old.txt");
             var undoManager = new UndoManager();
@@ -32,6 +33,10 @@ namespace MassFileRenamer.Tests
 
             Assert.Contains("old.txt уже существует", error.Message);
             Assert.Equal(new[] { "new.txt", "old.txt" }, NamesIn(folder));
+
+            File.Delete(Path.Combine(folder, "old.txt"));
+            undoManager.Undo();
+            Assert.Equal(new[] { "old.txt" }, NamesIn(folder));
         }
     }
 }
