@@ -199,8 +199,7 @@ namespace MassFileRenamer
                 if (duplicateNewNames.Any())
                 {
                     var duplicateList = string.Join(", ", duplicateNewNames.Select(g => g.Key));
-                    var directoryPath = directoryGroup.Key;
-                    throw new InvalidOperationException($"Обнаружены конфликты имен в папке {directoryPath}. Несколько файлов будут переименованы в одно имя: {duplicateList}");
+                    throw new InvalidOperationException($"Обнаружены конфликты имен в папке {directoryGroup.Key}. Несколько файлов будут переименованы в одно имя: {duplicateList}");
                 }
             }
         }
